@@ -33,3 +33,10 @@ public sealed record BootstrapLaunchRequest(
     [property: JsonPropertyName("executablePath")] string ExecutablePath,
     [property: JsonPropertyName("workingDirectory")] string WorkingDirectory,
     [property: JsonPropertyName("arguments")] string Arguments);
+
+public enum BootstrapProcessStatus
+{
+    Started,
+    ProcessExited,
+    Error
+}

@@ -25,3 +25,9 @@ public sealed record RenriLorChallengePacket(
 public sealed record RenriLorAuthResponsePacket(
     [property: JsonPropertyName("launchSessionId")] string LaunchSessionId,
     [property: JsonPropertyName("clientDigest")] string ClientDigest);
+
+public sealed record RenriLorAcceptPacket();
+
+public sealed record RenriLorRejectPacket(
+    [property: JsonPropertyName("errorCode")] string ErrorCode,
+    [property: JsonPropertyName("reason")] string Reason);
