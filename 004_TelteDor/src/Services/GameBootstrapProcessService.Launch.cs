@@ -78,7 +78,7 @@ public sealed partial class GameBootstrapProcessService
                 Session: effectiveSession,
                 ExecutablePath: target.ExecutablePath,
                 WorkingDirectory: target.WorkingDirectory,
-                LaunchMode: "coreclient");
+                Arguments: "coreclient");
 
             await pipeServer.SendLaunchRequestAsync(request, cancellationToken).ConfigureAwait(false);
 

@@ -24,9 +24,9 @@ namespace TelteDor.ViewModels
         private readonly IRenriLorApiClient apiClient;
         private readonly ICredentialStore credentialStore;
         /// <summary>
-        /// Starts in ReadyToPlay, so Play is enabled before any integrity check has run.
+        /// Starts in Ready, so Play is enabled before any integrity check has run.
         /// </summary>
-        private readonly LauncherStateMachine stateMachine = new(LauncherState.ReadyToPlay);
+        private readonly LauncherStateMachine stateMachine = new(LauncherState.Ready);
         private readonly string? clientRoot;
 
         private LauncherPage currentPage = LauncherPage.Home;
@@ -54,7 +54,7 @@ namespace TelteDor.ViewModels
             : this(GameProcessServiceFactory.Create(),
                    new ClientIntegrityValidator(),
                    clientRoot: null,
-                   apiClient: new RenriLorApiClient(),
+                   apiClient: new RenriLorApiClient(System.Environment.GetEnvironmentVariable("RENRILOR_API_URL")),
                    credentialStore: new LocalCredentialStore())
         {
         }
@@ -120,9 +120,9 @@ namespace TelteDor.ViewModels
         public LauncherState State => stateMachine.Current;
 
         /// <summary>
-        /// Also false while a game process is running, even if State reads ReadyToPlay.
+        /// Also false while a game process is running, even if State reads Ready.
         /// </summary>
-        public bool IsPlayEnabled => State == LauncherState.ReadyToPlay && !gameProcessService.IsRunning;
+        public bool IsPlayEnabled => State == LauncherState.Ready && !gameProcessService.IsRunning;
 
         public bool HasGameCrash
         {
@@ -422,7 +422,7 @@ namespace TelteDor.ViewModels
 
         /// <summary>
         /// Order: integrity check, then play session, then process start; any failure stops at
-        /// LaunchFailed or ClientMismatch and sets HasGameCrash so PlayAgain and Verify become
+        /// Error or RepairRequired and sets HasGameCrash so PlayAgain and Verify become
         /// available.
         /// </summary>
         private async Task PlayAsync()
@@ -431,14 +431,14 @@ namespace TelteDor.ViewModels
 
             if (clientRoot is not null && System.IO.Directory.Exists(clientRoot))
             {
-                TransitionTo(LauncherState.CheckingIntegrity);
+                TransitionTo(LauncherState.Verifying);
                 StatusMessage = "Kliens integritás ellenőrzése…";
                 var integrity = await integrityValidator.ValidateAsync(clientRoot).ConfigureAwait(false);
                 if (!integrity.IsSuccess)
                 {
                     // Only the first violation is reported to the user.
                     var viol = integrity.Violations[0];
-                    TransitionTo(LauncherState.ClientMismatch);
+                    TransitionTo(LauncherState.RepairRequired);
                     StatusMessage = $"CLIENT MODIFIED: {viol.RelativePath} ({viol.Reason}). Javítás szükséges!";
                     HasGameCrash = true;
                     RefreshCommands();
@@ -449,7 +449,7 @@ namespace TelteDor.ViewModels
             LaunchSessionDto? login = null;
             if (authTokens is not null)
             {
-                TransitionTo(LauncherState.Authenticating);
+                TransitionTo(LauncherState.CreatingLaunchSession);
                 StatusMessage = "Játék munkamenet lekérése…";
                 try
                 {
@@ -458,7 +458,7 @@ namespace TelteDor.ViewModels
                 }
                 catch (System.Exception ex)
                 {
-                    TransitionTo(LauncherState.LaunchFailed);
+                    TransitionTo(LauncherState.Error);
                     StatusMessage = $"Munkamenet hiba: {ex.Message}";
                     HasGameCrash = true;
                     RefreshCommands();
@@ -467,13 +467,13 @@ namespace TelteDor.ViewModels
             }
             else
             {
-                // Without tokens the game starts with a null session; the Authenticating step is
-                // still taken so the state machine accepts Starting next.
-                TransitionTo(LauncherState.Authenticating);
+                // Without tokens the game starts with a null session; the CreatingLaunchSession step is
+                // still taken so the state machine accepts Launching next.
+                TransitionTo(LauncherState.CreatingLaunchSession);
                 StatusMessage = "Játékindítás előkészítése…";
             }
 
-            TransitionTo(LauncherState.Starting);
+            TransitionTo(LauncherState.Launching);
 
             // Set from the start callback, so finally knows whether GameStarted was raised and
             // GameEnded must follow to restore the window.
@@ -485,34 +485,34 @@ namespace TelteDor.ViewModels
                     (int processId) =>
                     {
                         processStarted = true;
-                        // Launching and GameRunning are entered back to back, since the callback
+                        // AuthHandshake and InGame are entered back to back, since the callback
                         // fires once the process already exists.
-                        TransitionTo(LauncherState.Launching);
-                        TransitionTo(LauncherState.GameRunning);
+                        TransitionTo(LauncherState.AuthHandshake);
+                        TransitionTo(LauncherState.InGame);
                         StatusMessage = $"Game running (PID {processId})";
                         GameStarted?.Invoke(this, System.EventArgs.Empty);
                     });
 
                 if (result.Classification == GameExitClassifier.NormalExit)
                 {
-                    TransitionTo(LauncherState.Idle);
-                    TransitionTo(LauncherState.ReadyToPlay);
+                    TransitionTo(LauncherState.ClientCheck);
+                    TransitionTo(LauncherState.Ready);
                     StatusMessage = "Client ready";
                 }
                 else
                 {
-                    TransitionTo(LauncherState.LaunchFailed);
+                    TransitionTo(LauncherState.Error);
                     StatusMessage = $"Game closed unexpectedly (exit code {result.ExitCode}).";
                     HasGameCrash = true;
                 }
             }
             catch (System.Exception exception)
             {
-                // The exception may come from a state where LaunchFailed is not allowed, so it is
+                // The exception may come from a state where Error is not allowed, so it is
                 // checked first to avoid throwing inside the catch.
-                if (State != LauncherState.LaunchFailed && stateMachine.CanTransitionTo(LauncherState.LaunchFailed))
+                if (State != LauncherState.Error && stateMachine.CanTransitionTo(LauncherState.Error))
                 {
-                    TransitionTo(LauncherState.LaunchFailed);
+                    TransitionTo(LauncherState.Error);
                 }
                 StatusMessage = $"Game launch failed: {exception.Message}";
                 HasGameCrash = true;
@@ -528,7 +528,7 @@ namespace TelteDor.ViewModels
         }
 
         /// <summary>
-        /// Walks the state machine back to ReadyToPlay before retrying, since PlayAsync expects to
+        /// Walks the state machine back to Ready before retrying, since PlayAsync expects to
         /// start from there.
         /// </summary>
         private async Task PlayAgainAsync()
@@ -540,7 +540,7 @@ namespace TelteDor.ViewModels
         private void PrepareVerification()
         {
             ResetAfterCrash();
-            TransitionTo(LauncherState.CheckingIntegrity);
+            TransitionTo(LauncherState.Verifying);
             StatusMessage = "Client verification requested – az ellenőrző motor a Phase 12-ben kapcsolódik.";
         }
 
@@ -548,21 +548,21 @@ namespace TelteDor.ViewModels
             GameLaunchLogPath.OpenFolder(GameLaunchLogPath.Resolve(System.AppContext.BaseDirectory));
 
         /// <summary>
-        /// Each failure state has its own legal route back to ReadyToPlay; from any other state
+        /// Each failure state has its own legal route back to Ready; from any other state
         /// only the crash flag is cleared.
         /// </summary>
         private void ResetAfterCrash()
         {
-            if (State == LauncherState.LaunchFailed)
+            if (State == LauncherState.Error)
             {
-                TransitionTo(LauncherState.Recovering);
-                TransitionTo(LauncherState.Idle);
-                TransitionTo(LauncherState.ReadyToPlay);
+                TransitionTo(LauncherState.Loading);
+                TransitionTo(LauncherState.ClientCheck);
+                TransitionTo(LauncherState.Ready);
             }
-            else if (State == LauncherState.ClientMismatch)
+            else if (State == LauncherState.RepairRequired)
             {
-                TransitionTo(LauncherState.CheckingIntegrity);
-                TransitionTo(LauncherState.ReadyToPlay);
+                TransitionTo(LauncherState.Verifying);
+                TransitionTo(LauncherState.Ready);
             }
 
             HasGameCrash = false;

@@ -1,0 +1,3 @@
+namespace TelteDor.Models;
+
+public sealed record GameLaunchTarget(string ExecutablePath, string WorkingDirectory);
