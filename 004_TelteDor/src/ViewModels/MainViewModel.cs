@@ -96,7 +96,7 @@ namespace TelteDor.ViewModels
             NavigateCommand = new RelayCommand(Navigate);
             PlayCommand = new AsyncRelayCommand(PlayAsync, () => IsPlayEnabled);
             PlayAgainCommand = new AsyncRelayCommand(PlayAgainAsync, () => HasGameCrash);
-            VerifyAfterCrashCommand = new RelayCommand(_ => PrepareVerification(), _ => HasGameCrash);
+            VerifyAfterCrashCommand = new AsyncRelayCommand(PrepareVerificationAsync, () => HasGameCrash);
             OpenLogCommand = new RelayCommand(_ => OpenLogFolder());
             OpenLoginCommand = new RelayCommand(_ => OnHeaderUserClicked());
             // The same blank checks are repeated inside LoginAsync, because ExecuteAsync may be
@@ -246,7 +246,7 @@ namespace TelteDor.ViewModels
         public RelayCommand NavigateCommand { get; }
         public AsyncRelayCommand PlayCommand { get; }
         public AsyncRelayCommand PlayAgainCommand { get; }
-        public RelayCommand VerifyAfterCrashCommand { get; }
+        public AsyncRelayCommand VerifyAfterCrashCommand { get; }
         public RelayCommand OpenLogCommand { get; }
         public RelayCommand OpenLoginCommand { get; }
         public AsyncRelayCommand LoginCommand { get; }
@@ -429,21 +429,9 @@ namespace TelteDor.ViewModels
         {
             HasGameCrash = false;
 
-            if (clientRoot is not null && System.IO.Directory.Exists(clientRoot))
+            if (!await VerifyClientAsync().ConfigureAwait(false))
             {
-                TransitionTo(LauncherState.Verifying);
-                StatusMessage = "Kliens integritás ellenőrzése…";
-                var integrity = await integrityValidator.ValidateAsync(clientRoot).ConfigureAwait(false);
-                if (!integrity.IsSuccess)
-                {
-                    // Only the first violation is reported to the user.
-                    var viol = integrity.Violations[0];
-                    TransitionTo(LauncherState.RepairRequired);
-                    StatusMessage = $"CLIENT MODIFIED: {viol.RelativePath} ({viol.Reason}). Javítás szükséges!";
-                    HasGameCrash = true;
-                    RefreshCommands();
-                    return;
-                }
+                return;
             }
 
             LaunchSessionDto? login = null;
@@ -537,11 +525,43 @@ namespace TelteDor.ViewModels
             await PlayAsync();
         }
 
-        private void PrepareVerification()
+        private async Task PrepareVerificationAsync()
         {
             ResetAfterCrash();
-            TransitionTo(LauncherState.Verifying);
-            StatusMessage = "Client verification requested – az ellenőrző motor a Phase 12-ben kapcsolódik.";
+            if (await VerifyClientAsync().ConfigureAwait(false))
+            {
+                if (State == LauncherState.Verifying)
+                {
+                    TransitionTo(LauncherState.Ready);
+                }
+                StatusMessage = "Client ready";
+            }
+        }
+
+        /// <summary>
+        /// The integrity check that Play and Verify share; false leaves RepairRequired. Without a
+        /// client folder the check is skipped and the state is left as it was.
+        /// </summary>
+        private async Task<bool> VerifyClientAsync()
+        {
+            if (clientRoot is not null && System.IO.Directory.Exists(clientRoot))
+            {
+                TransitionTo(LauncherState.Verifying);
+                StatusMessage = "Kliens integritás ellenőrzése…";
+                var integrity = await integrityValidator.ValidateAsync(clientRoot).ConfigureAwait(false);
+                if (!integrity.IsSuccess)
+                {
+                    // Only the first violation is reported to the user.
+                    var viol = integrity.Violations[0];
+                    TransitionTo(LauncherState.RepairRequired);
+                    StatusMessage = $"CLIENT MODIFIED: {viol.RelativePath} ({viol.Reason}). Javítás szükséges!";
+                    HasGameCrash = true;
+                    RefreshCommands();
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         private static void OpenLogFolder() =>
