@@ -12,6 +12,10 @@ namespace TelteDor.ViewModels
     {
         private readonly Func<Task> execute;
         private readonly Func<bool>? canExecute;
+        /// <summary>
+        /// The context the command was created on (the UI thread's); null outside a UI.
+        /// </summary>
+        private readonly SynchronizationContext? context = SynchronizationContext.Current;
         private bool isExecuting;
 
         public AsyncRelayCommand(Func<Task> execute, Func<bool>? canExecute = null)
@@ -51,6 +55,19 @@ namespace TelteDor.ViewModels
             }
         }
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>
+        /// Raised on the creating context when called from another thread, since command sources
+        /// must be told on the UI thread.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            if (context is null || SynchronizationContext.Current == context)
+            {
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                return;
+            }
+
+            context.Post(_ => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+        }
     }
 }

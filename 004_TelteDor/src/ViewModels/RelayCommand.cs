@@ -11,6 +11,10 @@ namespace TelteDor.ViewModels
     {
         private readonly Action<object?> execute;
         private readonly Predicate<object?>? canExecute;
+        /// <summary>
+        /// The context the command was created on (the UI thread's); null outside a UI.
+        /// </summary>
+        private readonly SynchronizationContext? context = SynchronizationContext.Current;
 
         public RelayCommand(Action<object?> execute, Predicate<object?>? canExecute = null)
         {
@@ -24,6 +28,19 @@ namespace TelteDor.ViewModels
 
         public void Execute(object? parameter) => execute(parameter);
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>
+        /// Raised on the creating context when called from another thread, since command sources
+        /// must be told on the UI thread.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            if (context is null || SynchronizationContext.Current == context)
+            {
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                return;
+            }
+
+            context.Post(_ => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+        }
     }
 }
