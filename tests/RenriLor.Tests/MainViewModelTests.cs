@@ -57,7 +57,7 @@ public class MainViewModelTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task SignInErrors_BlankFields_WrongPassword_DeadStoredToken()
+    public async Task SignInErrors_BlankFields_WrongPassword_DeadStoredToken_NoConnection()
     {
         var vm = NewViewModel();
         vm.LoginIdentifier = "tester";
@@ -71,6 +71,10 @@ public class MainViewModelTests : IAsyncLifetime
         await new LocalCredentialStore(credentialsFile).SaveCredentialsAsync("dead-token", "tester", true);
         await NewViewModel().InitializeAsync();
         Assert.False(File.Exists(credentialsFile));
+
+        await stub.StopAsync();
+        await SignInAsync(vm);
+        Assert.StartsWith("Csatlakozási hiba: ", vm.LoginErrorMessage);
     }
 
     [Fact]

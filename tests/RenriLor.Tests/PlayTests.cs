@@ -123,15 +123,18 @@ public class PlayTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task NoHelper_FailsAndLogsError()
+    public async Task LaunchFailures_HelperReportsError_NoHelper_AreShownAndLogged()
     {
-        Environment.SetEnvironmentVariable("RENRILOR_BOOTSTRAP_EXE", null);
         var vm = NewViewModel();
+        File.SetUnixFileMode(GameExe, UnixFileMode.UserRead | UnixFileMode.UserWrite);
 
         await vm.PlayCommand.ExecuteAsync();
-
-        Assert.StartsWith("Game launch failed: RenriLor.GameBootstrap.exe not found.", vm.StatusMessage);
+        Assert.StartsWith("Game launch failed: GameBootstrap reported error: ", vm.StatusMessage);
         Assert.Equal(LauncherState.Error, vm.State);
+
+        Environment.SetEnvironmentVariable("RENRILOR_BOOTSTRAP_EXE", null);
+        await vm.PlayAgainCommand.ExecuteAsync();
+        Assert.StartsWith("Game launch failed: RenriLor.GameBootstrap.exe not found.", vm.StatusMessage);
         Assert.Contains(" | ERROR | type=FileNotFoundException", LogText);
     }
 }
