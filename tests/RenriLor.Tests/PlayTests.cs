@@ -120,6 +120,11 @@ public class PlayTests : IAsyncLifetime
         File.WriteAllBytes(GameExe, original);
         await vm.VerifyAfterCrashCommand.ExecuteAsync();
         Assert.Equal((LauncherState.Ready, "Client ready", false), (vm.State, vm.StatusMessage, vm.HasGameCrash));
+
+        File.WriteAllText(Path.Combine(ClientRoot, ClientIntegrityValidator.ManifestFileName), "{");
+        await vm.PlayCommand.ExecuteAsync();
+        Assert.Equal((LauncherState.Error, true), (vm.State, vm.HasGameCrash));
+        Assert.StartsWith("Integritás hiba: ", vm.StatusMessage);
     }
 
     [Fact]

@@ -539,8 +539,9 @@ namespace TelteDor.ViewModels
         }
 
         /// <summary>
-        /// The integrity check that Play and Verify share; false leaves RepairRequired. Without a
-        /// client folder the check is skipped and the state is left as it was.
+        /// The integrity check that Play and Verify share; false leaves RepairRequired, or Error when
+        /// the check itself fails. Without a client folder the check is skipped and the state is left
+        /// as it was.
         /// </summary>
         private async Task<bool> VerifyClientAsync()
         {
@@ -548,7 +549,19 @@ namespace TelteDor.ViewModels
             {
                 TransitionTo(LauncherState.Verifying);
                 StatusMessage = "Kliens integritás ellenőrzése…";
-                var integrity = await integrityValidator.ValidateAsync(clientRoot).ConfigureAwait(false);
+                ClientIntegrityResult integrity;
+                try
+                {
+                    integrity = await integrityValidator.ValidateAsync(clientRoot).ConfigureAwait(false);
+                }
+                catch (System.Exception ex)
+                {
+                    TransitionTo(LauncherState.Error);
+                    StatusMessage = $"Integritás hiba: {ex.Message}";
+                    HasGameCrash = true;
+                    RefreshCommands();
+                    return false;
+                }
                 if (!integrity.IsSuccess)
                 {
                     // Only the first violation is reported to the user.
