@@ -154,15 +154,15 @@ public sealed class RenriLorApiClient : IRenriLorApiClient, IDisposable
             {
                 using var doc = JsonDocument.Parse(errorJson);
                 var root = doc.RootElement;
-                if (root.TryGetProperty("message", out var msg))
+                if (root.TryGetProperty("message", out var message))
                 {
                     // A JSON null message keeps the fallback text, while a non-string value throws
                     // and is swallowed below.
-                    errorMessage = msg.GetString() ?? errorMessage;
+                    errorMessage = message.GetString() ?? errorMessage;
                 }
-                if (root.TryGetProperty("code", out var cd))
+                if (root.TryGetProperty("code", out var code))
                 {
-                    errorCode = cd.GetString();
+                    errorCode = code.GetString();
                 }
             }
         }

@@ -46,5 +46,5 @@ public sealed record GameLaunchResponse(
         AuthProtocol,
         ServerHost,
         ServerPort,
-        DateTimeOffset.TryParse(ExpiresAt, out var id) ? id : DateTimeOffset.UtcNow.AddSeconds(45));
+        DateTimeOffset.TryParse(ExpiresAt, out var expiresAt) ? expiresAt : DateTimeOffset.UtcNow.AddSeconds(45));
 }

@@ -434,15 +434,15 @@ namespace TelteDor.ViewModels
                 return;
             }
 
-            LaunchSessionDto? login = null;
+            LaunchSessionDto? session = null;
             if (authTokens is not null)
             {
                 TransitionTo(LauncherState.CreatingLaunchSession);
                 StatusMessage = "Játék munkamenet lekérése…";
                 try
                 {
-                    var sessionRes = await apiClient.CreateGameLaunchSessionAsync(authTokens.AccessToken).ConfigureAwait(false);
-                    login = sessionRes.ToDto();
+                    var sessionResponse = await apiClient.CreateGameLaunchSessionAsync(authTokens.AccessToken).ConfigureAwait(false);
+                    session = sessionResponse.ToDto();
                 }
                 catch (System.Exception ex)
                 {
@@ -469,8 +469,8 @@ namespace TelteDor.ViewModels
             try
             {
                 var result = await gameProcessService.LaunchWithSessionAsync(
-                    login,
-                    (int processId) =>
+                    session,
+                    processId =>
                     {
                         processStarted = true;
                         // AuthHandshake and InGame are entered back to back, since the callback
@@ -565,9 +565,9 @@ namespace TelteDor.ViewModels
                 if (!integrity.IsSuccess)
                 {
                     // Only the first violation is reported to the user.
-                    var viol = integrity.Violations[0];
+                    var violation = integrity.Violations[0];
                     TransitionTo(LauncherState.RepairRequired);
-                    StatusMessage = $"CLIENT MODIFIED: {viol.RelativePath} ({viol.Reason}). Javítás szükséges!";
+                    StatusMessage = $"CLIENT MODIFIED: {violation.RelativePath} ({violation.Reason}). Javítás szükséges!";
                     HasGameCrash = true;
                     RefreshCommands();
                     return false;
