@@ -10,12 +10,12 @@ namespace TelteDor.Services
     /// </summary>
     public sealed class FileGameLaunchLogger : IGameLaunchLogger
     {
-        private string LogFile;
+        private readonly string logFile;
         private readonly object sync;
 
         public FileGameLaunchLogger(string logFile)
         {
-            LogFile = logFile;
+            this.logFile = logFile;
             sync = new object();
         }
 
@@ -24,9 +24,8 @@ namespace TelteDor.Services
 
         public void Finished(GameProcessResult result)
         {
-            string eventName = "EXIT";
             // Duration is rounded to whole milliseconds, e.g. 1234.6 ms is written as 1235.
-            Write(eventName, $"pid={result.ProcessId} code={result.ExitCode} classification={result.Classification} duration_ms={(result.ExitedAt - result.StartedAt).TotalMilliseconds:F0}");
+            Write("EXIT", $"pid={result.ProcessId} code={result.ExitCode} classification={result.Classification} duration_ms={(result.ExitedAt - result.StartedAt).TotalMilliseconds:F0}");
         }
 
         /// <summary>
@@ -42,7 +41,7 @@ namespace TelteDor.Services
             {
                 // Resolved and its folder created on every write, so a relative path follows the
                 // current directory and a deleted folder is recreated.
-                string file = Path.GetFullPath(LogFile);
+                string file = Path.GetFullPath(logFile);
                 Directory.CreateDirectory(Path.GetDirectoryName(file)!);
                 File.AppendAllText(file, $"{DateTimeOffset.UtcNow:O} | {eventName} | {details}{Environment.NewLine}");
             }
