@@ -3,12 +3,12 @@ using RenriLor.Protocol;
 
 namespace TelteDor.Services;
 
+/// <summary>
+/// Direct-launch variant: it runs the game through IProcessRunner without the helper process or
+/// a pipe.
+/// </summary>
 public sealed class GameProcessService : IGameProcessService
 {
-    /// <summary>
-    /// Direct-launch variant: it runs the game through IProcessRunner without the helper process or
-    /// a pipe.
-    /// </summary>
     private readonly string clientRoot;
     private readonly GameExecutableResolver executableResolver;
     private readonly IProcessRunner processRunner;
